@@ -1,0 +1,17 @@
+using System.Configuration;
+using System.Xml;
+namespace FenreTia.SimpleCms
+{
+	/// <summary>
+	/// Builds CmsSettings from the configuration section XML for ConfigurationManager.GetSection.
+	/// </summary>
+	public class CmsConfigSectionHandler: IConfigurationSectionHandler
+	{
+	    public object Create(object parent, object configContext, XmlNode section)
+		{
+			CmsSettings settings = null;
+			settings = CmsSettings.getSettings(section);
+			return settings;
+		}
+	}
+}
