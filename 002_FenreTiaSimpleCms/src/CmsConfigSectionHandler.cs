@@ -1,6 +1,6 @@
 using System.Configuration;
 using System.Xml;
-namespace FenreTia.SimpleCms
+namespace TorneVex.SimpleCms
 {
 	/// <summary>
 	/// Builds CmsSettings from the configuration section XML for ConfigurationManager.GetSection.

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Web.Caching;
 using System.Collections.Generic;
+using TorneVex.SimpleCms;
 
 namespace FenreTia.SimpleCms
 {

@@ -2,6 +2,7 @@ using System;
 using System.Web.UI;
 using System.Configuration;
 using System.Web;
+using TorneVex.SimpleCms;
 
 namespace FenreTia.SimpleCms
 {
