@@ -45,9 +45,10 @@ static class Program
 					byte[] message = Receive(stream, out type);
 					MemoryStream reply = new MemoryStream();
 					BinaryWriter writer = new BinaryWriter(reply);
+					// PRELOGIN, LOGIN7, SQL batch (after its ALL_HEADERS), RPC; an attention is acknowledged
 					if (type == 0x12) WritePrelogin(writer);
 					else if (type == 0x10) WriteLogin(writer);
-					else if (type == 0x01) Run(writer, Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)), new List<SqliteParameter>());
+					else if (type == 0x01) Run(writer, Encoding.Unicode.GetString(message[BitConverter.ToInt32(message, 0)..]), new List<SqliteParameter>());
 					else if (type == 0x03) RunRpc(writer, new BinaryReader(new MemoryStream(message), Encoding.Unicode));
 					else WriteDone(writer, 0x20, 0, 0);
 					Send(stream, reply.ToArray());
@@ -75,17 +76,19 @@ static class Program
 		return message.ToArray();
 	}
 
+	// The reply goes in packets of at most PacketSize bytes; the last one has status bit 0x01.
 	static void Send(Stream stream, byte[] reply)
 	{
 		byte packetId = 1;
-		for (int offset = 0; offset < reply.Length || offset == 0; offset += PacketSize - 8)
+		int offset = 0;
+		do
 		{
 			int length = Math.Min(PacketSize - 8, reply.Length - offset);
 			bool last = offset + length == reply.Length;
 			stream.Write(new byte[] { 0x04, (byte)(last ? 1 : 0), (byte)((length + 8) >> 8), (byte)(length + 8), 0, 0, packetId++, 0 });
 			stream.Write(reply, offset, length);
-			if (last) break;
-		}
+			offset += length;
+		} while (offset < reply.Length);
 	}
 
 	static void WritePrelogin(BinaryWriter w)
