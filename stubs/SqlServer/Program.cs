@@ -180,11 +180,16 @@ static class Program
 							WriteDone(w, done == 0 ? 0 : 0x10, done, reader.RecordsAffected);
 							return;
 						}
-						WriteColumns(w, reader);
+						byte[] types = new byte[reader.FieldCount];
+						for (int i = 0; i < types.Length; i++)
+						{
+							types[i] = ColumnType(reader, i);
+						}
+						WriteColumns(w, reader, types);
 						int rows = 0;
 						for (; reader.Read(); rows++)
 						{
-							WriteRow(w, reader);
+							WriteRow(w, reader, types);
 						}
 						WriteDone(w, 0x10, 0xC1, rows);
 					}
@@ -205,7 +210,7 @@ static class Program
 		return declared.Contains("int") ? (byte)0x26 : declared == "bit" ? (byte)0x68 : (byte)0xE7;
 	}
 
-	static void WriteColumns(BinaryWriter w, SqliteDataReader reader)
+	static void WriteColumns(BinaryWriter w, SqliteDataReader reader, byte[] types)
 	{
 		w.Write((byte)0x81); // COLMETADATA
 		w.Write((ushort)reader.FieldCount);
@@ -213,7 +218,7 @@ static class Program
 		{
 			w.Write(0); // user type
 			w.Write((ushort)0x0009); // nullable
-			byte type = ColumnType(reader, i);
+			byte type = types[i];
 			w.Write(type);
 			if (type == 0xE7)
 			{
@@ -225,12 +230,12 @@ static class Program
 		}
 	}
 
-	static void WriteRow(BinaryWriter w, SqliteDataReader reader)
+	static void WriteRow(BinaryWriter w, SqliteDataReader reader, byte[] types)
 	{
 		w.Write((byte)0xD1); // ROW
 		for (int i = 0; i < reader.FieldCount; i++)
 		{
-			byte type = ColumnType(reader, i);
+			byte type = types[i];
 			bool isNull = reader.IsDBNull(i);
 			if (type == 0x26)
 			{
