@@ -20,11 +20,11 @@ namespace TorneVex.SimpleCms.Tests
 	{
 		public PublicCallTests(Sites sites)
 		{
-			CmsSettings.StaticConnectionString = "Data Source=localhost," + sites.Main.SqlPort + ";Initial Catalog=SimpleCms;uid=CmsUser;pwd=SimpleCms;";
+			CmsSettings.StaticConnectionString = sites.Main.ConnectionString;
 		}
 
 		/// <summary>A page whose Cache is the application cache, as it is while a request runs.</summary>
-		static Page PageWithCache()
+		internal static Page PageWithCache()
 		{
 			Page page = new Page();
 			typeof(Page).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, HttpRuntime.Cache);
@@ -35,9 +35,11 @@ namespace TorneVex.SimpleCms.Tests
 		public void TorneVexCmsPageSavesSelectsAndTogglesThroughTheCache()
 		{
 			Page page = PageWithCache();
+			Assert.Null(CmsPage.SelectByUrl("~/torne.cmsx", page).Title);
 			new CmsPage { Url = "~/torne.cmsx", Title = "Torne", Enabled = true }.Save(page);
 
 			CmsPage stored = CmsPage.SelectByUrl("~/torne.cmsx", page);
+			Assert.Equal("Torne", stored.Title);
 			Assert.Same(stored, CmsPage.SelectByUrl("~/torne.cmsx", page));
 			stored.Title = "Torne updated";
 			stored.Save(page);

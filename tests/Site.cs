@@ -20,11 +20,13 @@ namespace TorneVex.SimpleCms.Tests
 		readonly string _folder;
 		readonly int _number;
 		public readonly int SqlPort;
+		public readonly string ConnectionString;
 
 		public Site(int number, Func<string, string> changeConfig)
 		{
 			_number = number;
 			SqlPort = 18300 + number;
+			ConnectionString = "Data Source=localhost," + SqlPort + ";Initial Catalog=SimpleCms;uid=CmsUser;pwd=SimpleCms;";
 			_folder = Path.Combine(Path.GetTempPath(), "simplecms-test-" + Process.GetCurrentProcess().Id + "-" + number);
 			Directory.CreateDirectory(_folder);
 			foreach (string file in new[] { "web.config", "MasterPage.master", "Global.asax" })

@@ -152,6 +152,7 @@ namespace TorneVex.SimpleCms.Tests
 		[Fact]
 		public void StoredPagesAreServedInsideTheMasterPage()
 		{
+			Assert.DoesNotContain("Served content", _sites.Main.Get("/served.cmsx").Body);
 			Create("~/served.cmsx", "Served", "<h2>Served content</h2>");
 			Create("~/CMS/about.aspx", "About", "<h2>About content</h2>");
 

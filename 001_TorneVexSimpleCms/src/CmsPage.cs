@@ -197,6 +197,9 @@ namespace TorneVex.SimpleCms
 
             if (this.ID > 0)
             {
+                // Remove the copy cached under the stored url, which Url may have replaced.
+                myPage.Cache.Remove(new CmsPage(this.ID).Url);
+
                 // handle this as an Update
                 DataHelper.UpdatePage(this);
 
@@ -204,8 +207,6 @@ namespace TorneVex.SimpleCms
                 // was updated.
                 if (myPage.Cache[this.Url] != null)
                 {
-                    // The entry is removed by the current Url, so if Url was changed before
-                    // saving, the entry under the old url stays cached.
                     myPage.Cache.Remove(this.Url);
                 }
 
@@ -214,6 +215,9 @@ namespace TorneVex.SimpleCms
             {
                 // handle this as a new insert
                 DataHelper.InsertPage(this);
+
+                // Remove the empty page cached while no row had this url.
+                myPage.Cache.Remove(this.Url);
             }
         }
 

@@ -161,10 +161,12 @@ namespace FenreTia.SimpleCms
 		/// </summary>
 		public void Save(System.Web.UI.Page myPage) 
 		{
-			// Id 0 means not yet stored. After an update, the cached copy under Url is dropped so
-			// readers reload it.
+			// Id 0 means not yet stored. After an update or insert, the cached copy under Url is
+			// dropped so readers reload it.
 			if (Id > 0)
 			{
+				// the copy cached under the stored Url goes too, as Url may have been changed
+				myPage.Cache.Remove(new CmsPage(Id).Url);
 				_dataHelper.UpdatePage(this);
 				//clear cache
 				if (myPage.Cache[Url] != null)
@@ -175,6 +177,7 @@ namespace FenreTia.SimpleCms
 			else
 			{
 				_dataHelper.InsertPage(this);
+				myPage.Cache.Remove(Url);
 			}
 		}
 		
