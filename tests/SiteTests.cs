@@ -40,11 +40,14 @@ namespace TorneVex.SimpleCms.Tests
 		{
 			Create("~/listed.cmsx", "Listed", "x", "Enabled", "on");
 			Create("~/unlisted.cmsx", "Unlisted", "x");
+			CmsSettings.StaticConnectionString = _sites.Main.ConnectionString;
+			new FenreTia.SimpleCms.CmsPage { Url = "~/it's \"quoted\".cmsx", Title = "Quoted", Enabled = true }.Save(PublicCallTests.PageWithCache());
 
 			string admin = _sites.Main.Get("/admin.cmsx").Body;
 			Assert.Matches(@"<a href=""edit\.cmsx\?IDCode=\d+""><img [^>]*></a></td><td><img [^>]*alt='Click to disable' onclick='DisablePage\(""~/listed\.cmsx""\)' /></td>"
 				+ @"<td><a href=""listed\.cmsx"">Listed</a></td><td><a href=""listed\.cmsx"">~/listed\.cmsx</a></td>", admin);
 			Assert.Matches(@"alt='Click to enable' onclick='EnablePage\(""~/unlisted\.cmsx""\)' /></td><td>Unlisted</td><td>~/unlisted\.cmsx</td>", admin);
+			Assert.Contains(@"onclick='DisablePage(""~/it\u0027s \&quot;quoted\&quot;.cmsx"")' />", admin);
 			Assert.Equal(2, Regex.Matches(admin, @"<a href=""edit\.cmsx"">Create New Page</a>").Count);
 			Assert.Contains("<strong>Simple CMS</strong> Version 1.0.0.0 Copyright", admin);
 			Assert.Matches(@"<link href=""/WebResource\.axd\?d=[^""]+"" rel=""stylesheet""", admin);

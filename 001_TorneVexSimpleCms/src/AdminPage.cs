@@ -338,12 +338,12 @@ namespace TorneVex.SimpleCms
                 if (page.Enabled)
                 {
                     string imgURL = ClientScript.GetWebResourceUrl(this.GetType(), "TorneVex.SimpleCms.Images.enabled.gif");
-                    TableHelper.AddCell(myrow, "<img src='" + imgURL + "' alt='Click to disable' onclick='DisablePage(\"" + page.Url + "\")' />");
+                    TableHelper.AddCell(myrow, "<img src='" + imgURL + "' alt='Click to disable' onclick='DisablePage(\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(page.Url)) + "\")' />");
                 }
                 else
                 {
                     string imgURL = ClientScript.GetWebResourceUrl(this.GetType(), "TorneVex.SimpleCms.Images.disabled.gif");
-                    TableHelper.AddCell(myrow, "<img src='" + imgURL + "' alt='Click to enable' onclick='EnablePage(\"" + page.Url + "\")' />");
+                    TableHelper.AddCell(myrow, "<img src='" + imgURL + "' alt='Click to enable' onclick='EnablePage(\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(page.Url)) + "\")' />");
                 }
 
                 // add the cell for page title, and have it link to the real URL of the CMS page

@@ -44,11 +44,11 @@ namespace TorneVex.SimpleCms
             // create meta description and keywords
             writer.WriteBeginTag("meta");
             writer.WriteAttribute("name", "Description");
-            writer.WriteAttribute("content", description);
+            writer.WriteAttribute("content", description, true);
             writer.WriteLine(" />");
             writer.WriteBeginTag("meta");
             writer.WriteAttribute("name", "Keywords");
-            writer.WriteAttribute("content", keywords);
+            writer.WriteAttribute("content", keywords, true);
             writer.WriteLine(" />");
 
             //closing head tag

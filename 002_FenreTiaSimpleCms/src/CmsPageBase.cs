@@ -53,13 +53,13 @@ namespace FenreTia.SimpleCms
 			//description
 			writer.WriteBeginTag("meta");
 			writer.WriteAttribute("name", "Description");
-			writer.WriteAttribute("content", description);
+			writer.WriteAttribute("content", description, true);
 			writer.WriteLine(" />");
 			
 			//keywords
 			writer.WriteBeginTag("meta");
 			writer.WriteAttribute("name", "Keywords");
-			writer.WriteAttribute("content", keywords);
+			writer.WriteAttribute("content", keywords, true);
 			writer.WriteLine(" />");
 
 			writer.RenderEndTag();
