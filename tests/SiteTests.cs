@@ -124,10 +124,11 @@ namespace TorneVex.SimpleCms.Tests
 			Create("~/taken.cmsx", "Taken", "x");
 			int before = StoredPages();
 
-			Response save = Create(url, title, "x");
+			Response save = Create(url, title, "<p>typed</p>");
 
 			Assert.Equal(200, save.Status);
 			Assert.Contains(error, save.Body);
+			Assert.Contains(">&lt;p&gt;typed&lt;/p&gt;</textarea>", save.Body);
 			Assert.Equal(before, StoredPages());
 		}
 

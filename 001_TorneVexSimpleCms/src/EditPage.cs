@@ -412,9 +412,9 @@ namespace TorneVex.SimpleCms
 			}
 			
 			// Check to see if the file exists on the server
-			string physicalFile = Server.MapPath(myPage.Url);
 			try
 			{
+				string physicalFile = Server.MapPath(myPage.Url);
 				if (System.IO.File.Exists(physicalFile))
 				{
 					error += "Error: A File with this name exists on the host server.<br />";

@@ -492,6 +492,9 @@ namespace FenreTia.SimpleCms
 					_masterPage.Text = myPage.MasterPage;
 				}
 			}	
+			// a posted form shows the content typed into it again, as when a save fails validation
+			if (IsPostBack)
+				_textBoxText = Request.Form["ContentBox"];
 		}
 		
 		/// <summary>
@@ -615,9 +618,9 @@ namespace FenreTia.SimpleCms
 
 			//map the url to the file system and check for a file with
 			//the same name
-			string fileNameCheck = Server.MapPath(myPage.Url);
 			try
 			{
+				string fileNameCheck = Server.MapPath(myPage.Url);
 				if (System.IO.File.Exists(fileNameCheck))
 					errorString += "Error: A File with this name exists on the host server.<br />";
 			}
