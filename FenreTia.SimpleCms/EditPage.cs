@@ -248,7 +248,7 @@ namespace FenreTia.SimpleCms
 			
 			//Page Enabled Row 4
 			_table.Rows.Add(new HtmlTableRow());
-			PopulateBackgroundCell();
+			PopulateEnabledCell();
 
 			//Master Page Row 4
 			PopulateMasterPageCell();
@@ -322,7 +322,7 @@ namespace FenreTia.SimpleCms
 			_table.Rows[2].Cells[0].Controls.Add(jsInclude);
 		}
 
-		protected void PopulateBackgroundCell() 
+		protected void PopulateEnabledCell() 
 		{
 		    _table.Rows[3].Cells.Add(new HtmlTableCell());
 		    _table.Rows[3].Cells[0].Controls.Add(
@@ -591,13 +591,13 @@ namespace FenreTia.SimpleCms
 			}
 
 			//check the data store for an item with the same url
-			CmsPage tmpPage = new CmsPage(myPage.Url);
+			CmsPage existingPage = new CmsPage(myPage.Url);
 			// When editing, a matching row with the page's own id is not counted as a duplicate.
 			if (id > 0)
 			{
-				if (tmpPage != null && id != tmpPage.Id)
+				if (existingPage != null && id != existingPage.Id)
 				{
-					if (myPage.Url == tmpPage.Url)
+					if (myPage.Url == existingPage.Url)
 					{
 					 errorString += "Error: This Url already exists in the system.<br />";
 					}
@@ -607,9 +607,9 @@ namespace FenreTia.SimpleCms
 			{ 
 				// When CmsPage(url) finds no row, the page keeps its default Url of null. The
 				// comparison then fails and no duplicate is reported.
-				if (tmpPage != null)
+				if (existingPage != null)
 				{
-					if (myPage.Url == tmpPage.Url)
+					if (myPage.Url == existingPage.Url)
 					{
 					 errorString += "Error: This Url already exists in the system.<br />";
 					}

@@ -5,7 +5,7 @@ namespace TorneVex.SimpleCms
 {
 	class CmsConfigException : ApplicationException
 	{
-		#region Declaratins
+		#region Declarations
 		CmsErrorMessage _errorMessage = new CmsErrorMessage();
 		Exception _exception;
 		ExceptionType _exceptionType;

@@ -266,21 +266,21 @@ namespace TorneVex.SimpleCms
 			_header.CssClass = "header";
 			_header.Style.Add("background","#910000 url('" + ClientScript.GetWebResourceUrl(GetType(), "TorneVex.SimpleCms.Images.header-bkgd.gif") + "') bottom");
             
-            Panel header1 = new Panel();
-            header1.CssClass = "headerTitle";
-            header1.Controls.Add(new LiteralControl("Simple CMS v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+            Panel headerTitle = new Panel();
+            headerTitle.CssClass = "headerTitle";
+            headerTitle.Controls.Add(new LiteralControl("Simple CMS v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()));
             
-            Panel header2 = new Panel();
-            header2.CssClass = "newPage";
-            header2.Style.Add("background", "url('" + ClientScript.GetWebResourceUrl(GetType(), "TorneVex.SimpleCms.Images.newdoc.gif") + "') no-repeat");
+            Panel headerButton = new Panel();
+            headerButton.CssClass = "newPage";
+            headerButton.Style.Add("background", "url('" + ClientScript.GetWebResourceUrl(GetType(), "TorneVex.SimpleCms.Images.newdoc.gif") + "') no-repeat");
             
             HyperLink link = new HyperLink();
             link.Text = "Create New Page";
             link.NavigateUrl = CmsConfig.EditPage;
-            header2.Controls.Add(link);
+            headerButton.Controls.Add(link);
             
-            _header.Controls.Add(header1);
-            _header.Controls.Add(header2);
+            _header.Controls.Add(headerTitle);
+            _header.Controls.Add(headerButton);
 		    
 		}
 
@@ -319,7 +319,7 @@ namespace TorneVex.SimpleCms
 		{
 			
 			// Get user entered data
-			string contentTablePath = Request.Form["ContentBox"];
+			string contentText = Request.Form["ContentBox"];
 			string url = Request.Form["UrlBox"];
 			string pageTitle = Request.Form["TitleBox"];
 			string description = Request.Form["Description"];
@@ -359,7 +359,7 @@ namespace TorneVex.SimpleCms
 				// fill in the rest of the fields
 				myPage.Description = description;
 				myPage.Keywords = keywords;
-				myPage.ContentText = contentTablePath;
+				myPage.ContentText = contentText;
 				myPage.Enabled = enabled;
 				myPage.MasterPage = masterPage;
 
@@ -393,20 +393,20 @@ namespace TorneVex.SimpleCms
 			}
 			
 			// check to see if URL already exists
-			CmsPage bPage = new CmsPage(myPage.Url);
+			CmsPage existingPage = new CmsPage(myPage.Url);
 			if (id > 0)
 			{	
-				if (bPage != null && id != bPage.ID ) 
+				if (existingPage != null && id != existingPage.ID ) 
 				{
-					if (myPage.Url == bPage.Url) 
+					if (myPage.Url == existingPage.Url) 
 						error += "Error: This Url already exists in the system.<br />";
 				}
 			}
 			else
 			{
-				if (bPage != null)
+				if (existingPage != null)
 				{
-					if (myPage.Url == bPage.Url) 
+					if (myPage.Url == existingPage.Url) 
 						error += "Error: This Url already exists in the system.<br />";
 				}
 			}
