@@ -126,14 +126,12 @@ namespace FenreTia.SimpleCms
 		/// </summary>
 		public static CmsPage SelectByUrl(string url, Cache cache)
 		{
-			string uniqueCacheString = url;
-
 			// The cache key is the URL alone. A missing page is also cached, as an empty CmsPage.
 			CmsPage myPage = cache[url] as CmsPage;
             if (myPage == null)
             {
                 myPage = new CmsPage(url);
-				cache.Insert(uniqueCacheString, myPage);
+				cache.Insert(url, myPage);
             }			
             return myPage;
 		}

@@ -528,7 +528,7 @@ namespace FenreTia.SimpleCms
 			CmsPage myPage;
 			if (Request.QueryString[Resources.PageIdQueryString] != null)
 			{
-				myPage = new CmsPage(Convert.ToInt32((Request.QueryString[Resources.PageIdQueryString])));
+				myPage = new CmsPage(id);
 			}
 			else
 			{
@@ -539,9 +539,8 @@ namespace FenreTia.SimpleCms
 			myPage.Url = url;
 			myPage.Title = title;
 			
-			// Convert.ToInt32 of a null string gives 0, so a new page validates with id 0.
-			string errors = ValidateForm(myPage, 
-				Convert.ToInt32(Request.QueryString[Resources.PageIdQueryString]));
+			// id stays 0 without the query string, so a new page validates with id 0.
+			string errors = ValidateForm(myPage, id);
 			
 			if (!String.IsNullOrEmpty(errors))
 			{

@@ -160,9 +160,7 @@ namespace TorneVex.SimpleCms
         /// <returns>A LiteralControl which contains the markup which a javascript element needs.</returns>
         protected LiteralControl GetJavaScript()
         {
-            LiteralControl js;
-
-            js = new LiteralControl(@"
+            return new LiteralControl(@"
                     <script type='text/javascript'>
                     <!--
                         function DisablePage(url)
@@ -180,8 +178,6 @@ namespace TorneVex.SimpleCms
                         
                     //-->
                     </script>");
-
-            return js;
         }
 
         /// <summary>

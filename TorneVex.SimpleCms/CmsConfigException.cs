@@ -16,10 +16,10 @@ namespace TorneVex.SimpleCms
 			{
 				if (_exceptionType == ExceptionType.Base)
 				{
-					return _exception.Message.ToString();
+					return _exception.Message;
 				}
 				else
-					return _errorMessage[_exceptionType].ToString();
+					return _errorMessage[_exceptionType];
 			}
 		}
 

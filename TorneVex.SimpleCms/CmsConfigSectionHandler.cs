@@ -9,9 +9,7 @@ namespace TorneVex.SimpleCms
 	{
 	    public object Create(object parent, object configContext, XmlNode section)
 		{
-			CmsSettings settings = null;
-			settings = CmsSettings.getSettings(section);
-			return settings;
+			return CmsSettings.getSettings(section);
 		}
 	}
 }

@@ -146,7 +146,6 @@ namespace TorneVex.SimpleCms
         // Cache and uses it if it is there.
         public static CmsPage SelectByUrl(string url, Page myPage)
         {
-            string key = url;  // for readability
             // The cache is keyed by the raw url string, so Save and ToggleStatus must remove
             // entries with exactly the same url text or stale copies stay cached.
             CmsPage thisPage = (myPage.Cache[url] as CmsPage);
@@ -160,7 +159,7 @@ namespace TorneVex.SimpleCms
                 {
                     // Insert without an expiry keeps the entry until it is removed or evicted;
                     // only Save and ToggleStatus remove it here.
-                    myPage.Cache.Insert(key, thisPage);
+                    myPage.Cache.Insert(url, thisPage);
                 }
             }
 

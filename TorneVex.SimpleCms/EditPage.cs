@@ -339,7 +339,7 @@ namespace TorneVex.SimpleCms
 			
 			if (Request.QueryString[Resources.PageIdQueryString] != null)
 			{
-				myPage = new CmsPage(Convert.ToInt32(Request.QueryString[Resources.PageIdQueryString]));
+				myPage = new CmsPage(id);
 			}
 			else
 			{
@@ -348,7 +348,7 @@ namespace TorneVex.SimpleCms
 
 			myPage.Url = url;
 			myPage.Title = pageTitle;
-			string error = ValidateForm(myPage, Convert.ToInt32(Request.QueryString[Resources.PageIdQueryString]));
+			string error = ValidateForm(myPage, id);
 			if (!string.IsNullOrEmpty(error))
 			{
 				_errorMessage.Visible = true;
